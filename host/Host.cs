@@ -55,7 +55,7 @@ public static class Host
                 default: Console.WriteLine("unknown command: " + words[0]); break;
             }
         }
-        catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is MissingMemberException)
+        catch (Exception e)
         {
             Console.WriteLine("cannot " + line.Trim() + ": " + e.Message);
         }

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 // A conga line of zombies on the tile map. conga_positions holds the tile of each zombie ([0] the head)
-// and, last, the tile the line left on its latest step.
+// and, once the line has moved, last the tile it left on its latest step.
 public class CongaLine : MonoBehaviour
 {
     public enum direction
@@ -34,7 +34,6 @@ public class CongaLine : MonoBehaviour
         prevX = x;
         prevZ = z;
         conga_positions.Add(new Vector3(x, 0, z));
-        conga_positions.Add(new Vector3(x, 0, z));
 
         GameObject head = Instantiate(GameControl.Instance.humanoids[costume].prefab);
         head.transform.position = TileCenter(conga_positions[0]);
@@ -49,6 +48,10 @@ public class CongaLine : MonoBehaviour
     // Each tail zombie moves to the tile of the one in front; after a bite the line grows at its old tail tile.
     public void AdvanceTailZombies()
     {
+        // on the first step, the tile left starts as the tail's own
+        if(conga_positions.Count == conga_objects.Count)
+            conga_positions.Add(conga_positions[conga_positions.Count - 1]);
+
         added_tail_zombie = bitten != null;
         if(added_tail_zombie)
         {
