@@ -151,7 +151,7 @@ public class GameControl : MonoBehaviour
         if(PlayerPrefs.GetInt("ads") == 1) return;
         n_plays_since_last_ad += inc;
 
-        if(n_plays_since_last_ad == 3)
+        if(n_plays_since_last_ad >= 3)
         {
             if(UnityEngine.Advertisements.Advertisement.IsReady()) UnityEngine.Advertisements.Advertisement.Show();
             n_plays_since_last_ad = 0;
