@@ -35,6 +35,7 @@ namespace UnityEngine
             objects.Clear(); destroyQueue.Clear(); pendingAwake.Clear(); routines.Clear(); timers.Clear(); errors.Clear();
             pendingScene = null; loading = false; now = 0; sceneName = "";
             SceneManager.sceneLoaded = null;
+            PlayerPrefs.values = null;
             Input.down = false;
             Screen.width = 1080; Screen.height = 1920;
             Advertisements.Advertisement.initialized = false;

@@ -162,7 +162,7 @@ namespace UnityEngine
     {
         public static string path = Environment.GetEnvironmentVariable("CONGA_PLAYERPREFS")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".conga-zombies", "playerprefs");
-        static Dictionary<string, object> values;
+        internal static Dictionary<string, object> values;
         static string loadedFrom;
 
         static Dictionary<string, object> Values
