@@ -109,12 +109,7 @@ public static class Host
         object[] args = method.GetParameters().Select(a => a.ParameterType.IsEnum
             ? Enum.Parse(a.ParameterType, p[1])
             : Convert.ChangeType(p[1], a.ParameterType, CultureInfo.InvariantCulture)).ToArray();
-        try { method.Invoke(target, args); }
-        catch (TargetInvocationException e)
-        {
-            Engine.errors.Add(e.InnerException);
-            Console.Error.WriteLine("error: " + e.InnerException);
-        }
+        Engine.Guard(() => method.Invoke(target, args));
     }
 
     static void Type(string rest)

@@ -27,7 +27,7 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by the scripts: printed and kept, as the Unity console does.</summary>
         public static List<Exception> errors = new List<Exception>();
 
-        class Routine { public MonoBehaviour owner; public IEnumerator it; public double due; public Coroutine handle; public bool stopped; }
+        class Routine { public MonoBehaviour owner; public IEnumerator it; public double due; public bool stopped; }
 
         /// <summary>Forgets every object, scene, coroutine and input: a fresh player.</summary>
         public static void Reset()
@@ -95,7 +95,7 @@ namespace UnityEngine
             {
                 if (r.stopped) continue;
                 if (r.owner.destroyed) { r.stopped = true; routines.Remove(r); continue; }
-                if (r.handle.waitingFor != null ? r.handle.waitingFor.done : r.due <= now + 1e-7) Step(r);
+                if (r.due <= now + 1e-7) Step(r);
             }
             foreach (var t in timers.ToList())
                 if (t.Key <= now + 1e-7) { timers.Remove(t); Guard(t.Value); }
@@ -203,20 +203,15 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator it)
         {
-            var r = new Routine { owner = owner, it = it, handle = new Coroutine() };
+            var r = new Routine { owner = owner, it = it };
             routines.Add(r);
             Step(r);
-            return r.handle;
+            return new Coroutine();
         }
 
         internal static void StopCoroutine(IEnumerator it)
         {
             foreach (var r in routines.Where(r => r.it == it).ToList()) { r.stopped = true; routines.Remove(r); }
-        }
-
-        internal static void StopAll(MonoBehaviour owner)
-        {
-            foreach (var r in routines.Where(r => r.owner == owner).ToList()) { r.stopped = true; routines.Remove(r); }
         }
 
         static void Step(Routine r)
@@ -225,12 +220,10 @@ namespace UnityEngine
             Guard(() => more = r.it.MoveNext());
             if (!more || r.stopped)
             {
-                r.handle.done = true;
                 routines.Remove(r);
                 return;
             }
             object y = r.it.Current;
-            r.handle.waitingFor = y as Coroutine;
             r.due = now + Math.Max(y is WaitForSeconds w ? w.seconds : 0, 1e-6);
         }
 
@@ -245,7 +238,8 @@ namespace UnityEngine
             Guard(() => { var result = m.Invoke(mb, null); if (result is IEnumerator it) StartCoroutine(mb, it); });
         }
 
-        static void Guard(Action action)
+        /// <summary>Runs script code; what it throws is printed and kept in errors.</summary>
+        public static void Guard(Action action)
         {
             try { action(); }
             catch (Exception e)

@@ -87,14 +87,9 @@ namespace UnityEngine
         internal bool awoken, started;
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(routine);
-        public void StopAllCoroutines() => Engine.StopAll(this);
     }
 
-    public sealed class Coroutine
-    {
-        internal bool done;
-        internal Coroutine waitingFor;
-    }
+    public sealed class Coroutine { }
 
     public sealed class WaitForSeconds
     {
@@ -102,7 +97,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         Transform _parent;
         internal List<Transform> children = new List<Transform>();
@@ -122,8 +117,6 @@ namespace UnityEngine
             set => localPosition = _parent is null ? value : value - _parent.position;
         }
         public Quaternion rotation { get => localRotation; set => localRotation = value; }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public Transform Find(string n) => children.FirstOrDefault(c => c.gameObject.name == n && !c.destroyed);
         public void SetAsLastSibling()
         {
@@ -138,7 +131,6 @@ namespace UnityEngine
             float pitch = (float)(-Math.Atan2(d.y, Math.Sqrt(d.x * d.x + d.z * d.z)) * 180 / Math.PI);
             localRotation = Quaternion.Euler(pitch, yaw, 0);
         }
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
     public class RectTransform : Transform
@@ -148,7 +140,4 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 }

@@ -60,7 +60,10 @@ namespace UnityEngine.Purchasing
     public static class UnityPurchasing
     {
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
-            => listener.OnInitialized(new BillingStandIn(listener, builder.products), new BillingStandIn(listener, builder.products));
+        {
+            var store = new BillingStandIn(listener, builder.products);
+            listener.OnInitialized(store, store);
+        }
     }
 
     public class BillingStandIn : IStoreController, IExtensionProvider

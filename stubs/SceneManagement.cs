@@ -16,7 +16,6 @@ namespace UnityEngine.SceneManagement
         public static Action<Scene, LoadSceneMode> sceneLoaded;
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
-        public static Scene GetActiveScene() => new Scene(Engine.sceneName);
         internal static void Loaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
     }
 }
