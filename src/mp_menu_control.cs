@@ -523,6 +523,8 @@ public class mp_menu_control : MonoBehaviour {
 	}
 
 	public void press_play_now() {
+		if(menu_state_t != menu_state.show_buttons)
+			return;
 		AudioControl.Instance.PlayClick();
 		anm_button_play.wrapMode = WrapMode.ClampForever;
 		anm_button_play.Play("blobble");

@@ -186,7 +186,8 @@ public class MultiplayerTests : GameTest
     public void CancelMatchmakingReturnsToTheButtonsAndNoMatchStarts()
     {
         ToLobby();
-        Do("call mp_menu_control.press_play_now", "wait 1.3", "call mp_menu_control.press_cancel_matchmaking");
+        // a second tap before the buttons hide starts no second search
+        Do("call mp_menu_control.press_play_now", "wait 0.2", "call mp_menu_control.press_play_now", "wait 1.3", "call mp_menu_control.press_cancel_matchmaking");
         Assert.True(Lobby.MP_buttons.gameObject.activeSelf);
         Assert.False(Lobby.MP_buttons_waiting.gameObject.activeSelf);
         Do("wait 10");
