@@ -11,7 +11,7 @@ public class NetworkInterface : MonoBehaviour
     [HideInInspector]public int mp_spawnID;
     [HideInInspector]public int competitor_costume;
     [HideInInspector]public List<Vector2> mp_humanoid_spawns = new List<Vector2>();
-    [HideInInspector]public int conis_just_earned;
+    [HideInInspector]public int coins_just_earned;
 
     public int coins_per_point = 2;
     public int coins_per_win = 25;
@@ -76,8 +76,8 @@ public class NetworkInterface : MonoBehaviour
         else if(mine < other) GameControl.Instance.text_mp_winner.text = GameControl.Instance.ingame_username_other.text + " wins!";
         else GameControl.Instance.text_mp_winner.text = "Draw!";
 
-        conis_just_earned = mine * coins_per_point + (mine > other ? coins_per_win : 0);
-        PlayerPrefs.SetInt("coins", PlayerPrefs.GetInt("coins") + conis_just_earned);
+        coins_just_earned = mine * coins_per_point + (mine > other ? coins_per_win : 0);
+        PlayerPrefs.SetInt("coins", PlayerPrefs.GetInt("coins") + coins_just_earned);
         PlayerPrefs.SetInt("mp-games", PlayerPrefs.GetInt("mp-games") + 1);
     }
 

@@ -138,24 +138,24 @@ public class mp_menu_control : MonoBehaviour {
 		AudioControl.Instance.Play(AudioControl.Instance.sfx_roundend_notification);
 	}
 
-	IEnumerator round_end_splah_B() {
+	IEnumerator round_end_splash_B() {
 		yield return new WaitForSeconds(0.4f);
 		show_get_coins();
 	}
 
-	IEnumerator round_end_splah_B_alt() {
+	IEnumerator round_end_splash_B_alt() {
 		yield return new WaitForSeconds(0.4f);
 		show_rank_up();
 	}
 
 	IEnumerator round_end_splash_C() {
-		int coins_before = (int)Mathf.Clamp(PlayerPrefs.GetInt("coins") - NetworkInterface.Instance.conis_just_earned, 0, Mathf.Infinity);
+		int coins_before = (int)Mathf.Clamp(PlayerPrefs.GetInt("coins") - NetworkInterface.Instance.coins_just_earned, 0, Mathf.Infinity);
 		text_coins.text = "<color=#cccccc>coins:</color> " + coins_before;
 		yield return new WaitForSeconds(0.2f);
 		AudioControl.Instance.Play(AudioControl.Instance.sfx_get_coins);
 		float seconds = 0.5f, intervals = 20;
 		for(int i = 0; i <= intervals; i ++) {
-			text_coins.text = "<color=#cccccc>coins:</color> " + ((float)coins_before + ((float)NetworkInterface.Instance.conis_just_earned * ((float)i / intervals))).ToString("N0");
+			text_coins.text = "<color=#cccccc>coins:</color> " + ((float)coins_before + ((float)NetworkInterface.Instance.coins_just_earned * ((float)i / intervals))).ToString("N0");
 			yield return new WaitForSeconds(seconds / intervals);
 		}
 		GameControl.Instance.TryAd(UnityEngine.Random.Range(1, 3));
@@ -184,13 +184,13 @@ public class mp_menu_control : MonoBehaviour {
 			set_lobby_text(false);
 			progress_bar_w = level_percentage;
 			if(my_curr_rank() != rank_before) {
-				StartCoroutine(round_end_splah_B_alt());
+				StartCoroutine(round_end_splash_B_alt());
 			}else
-				StartCoroutine(round_end_splah_B());
+				StartCoroutine(round_end_splash_B());
 			break;
 		case round_end_stage.rank_up:
 			mp_rank_self.sprite = rank_images[my_curr_rank()];
-			StartCoroutine(round_end_splah_B());
+			StartCoroutine(round_end_splash_B());
 			break;
 		case round_end_stage.get_coins:
 			coin_count.SetActive(true);
@@ -201,7 +201,7 @@ public class mp_menu_control : MonoBehaviour {
 	}
 
 	void show_get_coins() {
-		exp_text.text = "+" + NetworkInterface.Instance.conis_just_earned + " <color=#ffffff>coins!</color>";
+		exp_text.text = "+" + NetworkInterface.Instance.coins_just_earned + " <color=#ffffff>coins!</color>";
 		round_end_stage_t = round_end_stage.get_coins;
 		black_bar.Play("mp-round-end-black-bar");
 		AudioControl.Instance.Play(AudioControl.Instance.sfx_roundend_notification);
