@@ -785,11 +785,11 @@ public class GameControl : MonoBehaviour
     // The higher the score, the shorter the delay between conga steps
     public float get_conga_speed(int score)
     {
-        float end_start_dy = (end_congaSpeed - start_congaSpeed) / (float)(end_maxSpeed_zombs - 1);
-        float y_end  =    (float)(score) * (float)end_start_dy    + (float)start_congaSpeed - end_start_dy;
+        float end_start_dy = (end_congaSpeed - start_congaSpeed) / (end_maxSpeed_zombs - 1);
+        float y_end = score * end_start_dy + start_congaSpeed - end_start_dy;
 
-        float min = (float)end_congaSpeed;
-        float max = (float)start_congaSpeed;
+        float min = end_congaSpeed;
+        float max = start_congaSpeed;
         float speedRes = Mathf.Clamp(y_end, min, max);
 
         return speedRes;
@@ -902,20 +902,20 @@ public class GameControl : MonoBehaviour
 
                 // update maxCamSpeed
                 // y = (y2 - y1 / x2 - x1)x + (y1 - y2-y1/x2-x1);
-                float end_start_dy = (end_maxCamSpeed - start_maxCamSpeed) / (float)(end_maxSpeed_zombs - 1);
-                float y_end  =    (float)(local_conga.score) * (float)end_start_dy    + (float)start_maxCamSpeed - end_start_dy;
+                float end_start_dy = (end_maxCamSpeed - start_maxCamSpeed) / (end_maxSpeed_zombs - 1);
+                float y_end = local_conga.score * end_start_dy + start_maxCamSpeed - end_start_dy;
 
-                float min = (float)start_maxCamSpeed;
-                float max = (float)end_maxCamSpeed;
+                float min = start_maxCamSpeed;
+                float max = end_maxCamSpeed;
                 maxCamSpeed = Mathf.Clamp(y_end, min, max);
                 
                 // update camDist
 
-                end_start_dy = (end_camDist - start_camDist) / (float)(end_maxCam_zombs - 1);
-                y_end  =    (float)(local_conga.score) * (float)end_start_dy    + (float)start_camDist - end_start_dy;
+                end_start_dy = (end_camDist - start_camDist) / (end_maxCam_zombs - 1);
+                y_end = local_conga.score * end_start_dy + start_camDist - end_start_dy;
 
                 min = 0f;
-                max = (float)end_camDist;
+                max = end_camDist;
                 camDist = Mathf.Clamp(y_end, min, max);
             }
             else // remove if nothing to bite...

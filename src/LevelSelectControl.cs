@@ -32,10 +32,10 @@ public class LevelSelectControl : MonoBehaviour {
 	
 		for (int i=0; i<TerrainControl.instance.level_names.Count; i++)
 		{
-			GameObject go = (GameObject)Instantiate(prefab_level_button);
+			GameObject go = Instantiate(prefab_level_button);
 			go.transform.parent = canvas;
 			go.transform.localScale = Vector3.zero;
-			go.transform.localPosition = new Vector2(-w_spacing + (i % 3) * (w_spacing), 175 - h_spacing * (int)(i / 3) );
+			go.transform.localPosition = new Vector2(-w_spacing + (i % 3) * (w_spacing), 175 - h_spacing * (i / 3) );
 			go.transform.localRotation = Quaternion.identity;
 			go.transform.Find("GameObject").Find("number").GetComponent<Text>().text = (i+1) + "";
 			

@@ -82,7 +82,7 @@ public class mp_menu_control : MonoBehaviour {
 	void Start() {
 		AudioControl.Instance.PlayMenuMusic();
 
-		GameObject o = GameObject.Instantiate( GameControl.Instance.humanoids[ PlayerPrefs.GetInt( "costume" + PlayerPrefs.GetInt( "costume_index_equipped" ) ) ].prefab ) as GameObject;
+		GameObject o = GameObject.Instantiate( GameControl.Instance.humanoids[ PlayerPrefs.GetInt( "costume" + PlayerPrefs.GetInt( "costume_index_equipped" ) ) ].prefab );
 		o.transform.position = player_self.transform.position;
 		o.transform.localScale = player_self.transform.localScale;
 		o.transform.rotation = player_self.transform.rotation;
@@ -91,7 +91,7 @@ public class mp_menu_control : MonoBehaviour {
 
 		player_self.SetActive(false);
 
-		GameObject q = GameObject.Instantiate( GameControl.Instance.humanoids[ PlayerPrefs.GetInt( "costume" + PlayerPrefs.GetInt( "costume_index_equipped" ) ) ].prefab ) as GameObject;
+		GameObject q = GameObject.Instantiate( GameControl.Instance.humanoids[ PlayerPrefs.GetInt( "costume" + PlayerPrefs.GetInt( "costume_index_equipped" ) ) ].prefab );
 		q.transform.parent = GameControl.Instance.roundend_costume_self.transform.parent;
 		q.transform.localPosition = GameControl.Instance.roundend_costume_self.transform.localPosition;
 		q.transform.localRotation = GameControl.Instance.roundend_costume_self.transform.localRotation;
@@ -155,7 +155,7 @@ public class mp_menu_control : MonoBehaviour {
 		AudioControl.Instance.Play(AudioControl.Instance.sfx_get_coins);
 		float seconds = 0.5f, intervals = 20;
 		for(int i = 0; i <= intervals; i ++) {
-			text_coins.text = "<color=#cccccc>coins:</color> " + ((float)coins_before + ((float)NetworkInterface.Instance.coins_just_earned * ((float)i / intervals))).ToString("N0");
+			text_coins.text = "<color=#cccccc>coins:</color> " + (coins_before + NetworkInterface.Instance.coins_just_earned * (i / intervals)).ToString("N0");
 			yield return new WaitForSeconds(seconds / intervals);
 		}
 		GameControl.Instance.TryAd(UnityEngine.Random.Range(1, 3));
@@ -287,7 +287,7 @@ public class mp_menu_control : MonoBehaviour {
 			return 1;
 		if(games == 1)
 			return 2.2f;
-		return 1.7f + (float)(games) / (1.8f + 0.001f * (float)(games));
+		return 1.7f + games / (1.8f + 0.001f * games);
 	}
 
 	public void fail_connect_to_master_server() {
@@ -472,7 +472,7 @@ public class mp_menu_control : MonoBehaviour {
 
 	public void found_match( string username, short level ) {
 
-		GameObject o = GameObject.Instantiate( GameControl.Instance.humanoids[ NetworkInterface.Instance.competitor_costume ].prefab ) as GameObject;
+		GameObject o = GameObject.Instantiate( GameControl.Instance.humanoids[ NetworkInterface.Instance.competitor_costume ].prefab );
 		o.transform.position = player_other.transform.position;
 		o.transform.localScale = player_other.transform.localScale;
 		o.transform.rotation = player_other.transform.rotation;
@@ -483,7 +483,7 @@ public class mp_menu_control : MonoBehaviour {
 		shadow_other.gameObject.SetActive(true);
 		shadow_other.Play();
 
-		GameObject q = GameObject.Instantiate( GameControl.Instance.humanoids[ NetworkInterface.Instance.competitor_costume ].prefab ) as GameObject;
+		GameObject q = GameObject.Instantiate( GameControl.Instance.humanoids[ NetworkInterface.Instance.competitor_costume ].prefab );
 		q.transform.parent = GameControl.Instance.roundend_costume_other.transform.parent;
 		q.transform.localPosition = GameControl.Instance.roundend_costume_other.transform.localPosition;
 		q.transform.localRotation = GameControl.Instance.roundend_costume_other.transform.localRotation;

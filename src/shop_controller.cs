@@ -90,7 +90,7 @@ public class shop_controller : MonoBehaviour {
         PlayerPrefs.SetInt("n_costumes_unlocked", n_costumes_unlocked);
 
         //open new crate.
-        GameObject next_costume = Instantiate(GameControl.Instance.humanoids[random].prefab) as GameObject;
+        GameObject next_costume = Instantiate(GameControl.Instance.humanoids[random].prefab);
         next_costume.transform.parent = costume_unlock.transform.parent;
         next_costume.transform.localPosition = costume_unlock.transform.localPosition;
         next_costume.transform.localRotation = costume_unlock.transform.localRotation;
@@ -142,7 +142,7 @@ public class shop_controller : MonoBehaviour {
             n_costumes_unlocked++;
             PlayerPrefs.SetInt("n_costumes_unlocked", n_costumes_unlocked);
 
-            GameObject next_costume = Instantiate(GameControl.Instance.humanoids[random].prefab) as GameObject;
+            GameObject next_costume = Instantiate(GameControl.Instance.humanoids[random].prefab);
             next_costume.transform.parent = costume_unlock.transform.parent;
             next_costume.transform.localPosition = costume_unlock.transform.localPosition;
             next_costume.transform.localRotation = costume_unlock.transform.localRotation;
@@ -237,7 +237,7 @@ public class shop_controller : MonoBehaviour {
         for (int i = 0; i < 9; i++) {
             int index = PlayerPrefs.GetInt("costume" + (page_number*9 + i),-1);
             if (index != -1) {
-                GameObject costume = Instantiate(GameControl.Instance.humanoids[index].prefab) as GameObject;
+                GameObject costume = Instantiate(GameControl.Instance.humanoids[index].prefab);
                 costume.transform.localScale = costume_scale * Vector3.one;
                 costume.transform.position = costume_objs[i].transform.position;
                 costumes.Add(costume);
