@@ -788,11 +788,7 @@ public class GameControl : MonoBehaviour
         float end_start_dy = (end_congaSpeed - start_congaSpeed) / (end_maxSpeed_zombs - 1);
         float y_end = score * end_start_dy + start_congaSpeed - end_start_dy;
 
-        float min = end_congaSpeed;
-        float max = start_congaSpeed;
-        float speedRes = Mathf.Clamp(y_end, min, max);
-
-        return speedRes;
+        return Mathf.Clamp(y_end, end_congaSpeed, start_congaSpeed);
     }
 
     IEnumerator local_movement(bool multiplayer, bool ignore_initial_dir)
@@ -802,7 +798,6 @@ public class GameControl : MonoBehaviour
         maxCamSpeed = start_maxCamSpeed;
         congaSpeed = start_congaSpeed;
 
-        int i = 0;
         while(true)
         {
             local_conga.AdvanceTailZombies();            
@@ -905,18 +900,14 @@ public class GameControl : MonoBehaviour
                 float end_start_dy = (end_maxCamSpeed - start_maxCamSpeed) / (end_maxSpeed_zombs - 1);
                 float y_end = local_conga.score * end_start_dy + start_maxCamSpeed - end_start_dy;
 
-                float min = start_maxCamSpeed;
-                float max = end_maxCamSpeed;
-                maxCamSpeed = Mathf.Clamp(y_end, min, max);
+                maxCamSpeed = Mathf.Clamp(y_end, start_maxCamSpeed, end_maxCamSpeed);
                 
                 // update camDist
 
                 end_start_dy = (end_camDist - start_camDist) / (end_maxCam_zombs - 1);
                 y_end = local_conga.score * end_start_dy + start_camDist - end_start_dy;
 
-                min = 0f;
-                max = end_camDist;
-                camDist = Mathf.Clamp(y_end, min, max);
+                camDist = Mathf.Clamp(y_end, 0f, end_camDist);
             }
             else // remove if nothing to bite...
                 TerrainControl.instance.can_spawn_humanoids_here.Remove(new Vector2

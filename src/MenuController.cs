@@ -23,8 +23,7 @@ public class MenuController : MonoBehaviour {
 		if (PlayerPrefs.GetInt("ads")==1)
 			remove_ads_button.SetActive(false);
 
-		int d = PlayerPrefs.GetInt("defaults_set");
-		if (d == 0)
+		if (PlayerPrefs.GetInt("defaults_set") == 0)
 			SetDefaults();
 
 		AudioControl.Instance.PlayMenuMusic();

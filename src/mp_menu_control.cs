@@ -46,8 +46,7 @@ public class mp_menu_control : MonoBehaviour {
 
 	public Image mp_rank_self, mp_rank_other;
 	int get_rank(int level) {
-		int r = 0;
-		r = level;
+		int r = level;
 		if(r >= rank_images.Length)
 			r = rank_images.Length - 1;
 		return r;
